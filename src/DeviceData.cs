@@ -207,6 +207,8 @@ namespace RotameterTools
             device_background_worker = new BackgroundWorker();
             device_background_worker.WorkerSupportsCancellation = true;
             device_background_worker.WorkerReportsProgress = true;
+
+            writeWorkerActions = new Queue<Action>();
             #endregion
         }
 

@@ -51,6 +51,7 @@ namespace RotameterTools
         /// It is cleared at the start of each request.
         /// </summary>
         List<byte> InputBuf = new List<byte>();
+        static readonly bool isMono = Type.GetType("Mono.Runtime") != null;
         
 
 
@@ -404,7 +405,12 @@ namespace RotameterTools
                     serial.RtsEnable = false;
                 }
 
-                while (isBusy) ;
+                while (isBusy)
+                {
+                    // Mono never raises DataReceived, so the bytes already waiting are passed on
+                    // here; the gap timer then ends the frame as the event would.
+                    if (isMono && serial.BytesToRead > 0) ReceiveData(serial, null);
+                }
 
                 result = Analize_data2(InputBuf.ToArray());
                 
