@@ -680,19 +680,19 @@ namespace RotameterTools
 
                 if (j + 1 < array_c.Length)
                     d_i = (byte)array_c[j + 1];
-                else d_i = 0xFF; // пустота | 00 | 10 | 11000000
+                else d_i = 0x20; // пустота: пробел, как в HART packed ASCII
                 array_b[i] |= (byte)((d_i & 0x30) >> 4);//7 d1:2 ->1:0 
                 array_b[i + 1] |= (byte)((d_i & 0x0F) << 4);//1 d1:2 ->2:3
 
                 if (j + 2 < array_c.Length)
                     d_i = (byte)array_c[j + 2];
-                else d_i = 0xFF;
+                else d_i = 0x20;
                 array_b[i + 1] |= (byte)((d_i & 0x3C) >> 2);//1 d1:2 ->3:5
                 array_b[i + 2] |= (byte)((d_i << 6) & 0xFF);//2 d1:2 ->6:7
 
                 if (j + 3 < array_c.Length)
                     d_i = (byte)array_c[j + 3];
-                else d_i = 0xFF;
+                else d_i = 0x20;
                 array_b[i + 2] |= (byte)(d_i & 0x3F);//2 d1:2 ->0:5
 
                 // Each group of four characters uses exactly three output bytes.

@@ -86,13 +86,7 @@ namespace RotameterTools.Tests
         /// </summary>
         public void Wait()
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (Main.deviceData.device_background_worker.IsBusy)
-            {
-                if (watch.Elapsed.TotalSeconds > 60) throw new TimeoutException("the device worker did not finish");
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
+            PumpUntil(() => !Main.deviceData.device_background_worker.IsBusy, 60);
             Application.DoEvents();
         }
 
@@ -104,6 +98,25 @@ namespace RotameterTools.Tests
             Main.deviceData.OpenPort(Port);
             Main.deviceData.Search_Device();
             Wait();
+        }
+
+        public void EnsureConnected()
+        {
+            if (!Main.deviceData.hart.IsOpen) Connect();
+        }
+
+        /// <summary>
+        /// Pumps messages on the UI thread until the condition holds.
+        /// </summary>
+        public static void PumpUntil(Func<bool> condition, int seconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed.TotalSeconds > seconds) throw new TimeoutException("the condition did not come true");
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
         }
 
         public string Terminal
