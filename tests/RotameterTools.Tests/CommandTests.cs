@@ -6,13 +6,10 @@ namespace RotameterTools.Tests
     /// <summary>
     /// The HART commands that no screen calls, through the program's own command wrappers.
     /// </summary>
-    public class CommandTests : IClassFixture<Device>
+    public class CommandTests : DeviceTest
     {
-        readonly Device device;
-
-        public CommandTests(Device device)
+        public CommandTests(Device device) : base(device)
         {
-            this.device = device;
         }
 
         void Run(Action<CommandHART, DeviceData> test)

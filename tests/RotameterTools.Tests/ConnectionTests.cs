@@ -5,13 +5,10 @@ using Xunit;
 
 namespace RotameterTools.Tests
 {
-    public class ConnectionTests : IClassFixture<Device>
+    public class ConnectionTests : DeviceTest
     {
-        readonly Device device;
-
-        public ConnectionTests(Device device)
+        public ConnectionTests(Device device) : base(device)
         {
-            this.device = device;
         }
 
         bool MenuUnlocked

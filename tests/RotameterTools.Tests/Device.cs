@@ -152,4 +152,17 @@ namespace RotameterTools.Tests
             EndStandIn();
         }
     }
+
+    /// <summary>
+    /// A test class with a stand-in and a form of its own.
+    /// </summary>
+    public abstract class DeviceTest : IClassFixture<Device>
+    {
+        protected readonly Device device;
+
+        protected DeviceTest(Device device)
+        {
+            this.device = device;
+        }
+    }
 }

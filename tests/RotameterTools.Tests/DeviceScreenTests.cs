@@ -4,13 +4,10 @@ using Xunit;
 
 namespace RotameterTools.Tests
 {
-    public class DeviceReadTests : IClassFixture<Device>
+    public class DeviceReadTests : DeviceTest
     {
-        readonly Device device;
-
-        public DeviceReadTests(Device device)
+        public DeviceReadTests(Device device) : base(device)
         {
-            this.device = device;
         }
 
         T Control<T>(string name)
@@ -40,13 +37,10 @@ namespace RotameterTools.Tests
     /// <summary>
     /// Apart from the read, whose values the written PV unit would change.
     /// </summary>
-    public class DeviceWriteTests : IClassFixture<Device>
+    public class DeviceWriteTests : DeviceTest
     {
-        readonly Device device;
-
-        public DeviceWriteTests(Device device)
+        public DeviceWriteTests(Device device) : base(device)
         {
-            this.device = device;
         }
 
         T Control<T>(string name)
@@ -90,13 +84,10 @@ namespace RotameterTools.Tests
         }
     }
 
-    public class PeriodicReadingTests : IClassFixture<Device>
+    public class PeriodicReadingTests : DeviceTest
     {
-        readonly Device device;
-
-        public PeriodicReadingTests(Device device)
+        public PeriodicReadingTests(Device device) : base(device)
         {
-            this.device = device;
         }
 
         [Fact]

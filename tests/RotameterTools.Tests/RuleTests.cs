@@ -29,7 +29,7 @@ namespace RotameterTools.Tests
         [InlineData("short")]
         public void A_reply_with_a_wrong_checksum_or_too_few_bytes_is_not_done(string fault)
         {
-            string port = "/tmp/hart-" + fault;
+            string port = "/tmp/hart-" + fault + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Process standIn = Device.StartStandIn(port, fault);
             HART_class hart = new HART_class();
             hart.OpenPort(port);

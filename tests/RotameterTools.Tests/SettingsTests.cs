@@ -4,13 +4,10 @@ using Xunit;
 
 namespace RotameterTools.Tests
 {
-    public class SettingsTests : IClassFixture<Device>
+    public class SettingsTests : DeviceTest
     {
-        readonly Device device;
-
-        public SettingsTests(Device device)
+        public SettingsTests(Device device) : base(device)
         {
-            this.device = device;
         }
 
         T Control<T>(string name)
