@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 [ -f stubs/ptymodem.so ] || gcc -shared -fPIC -o stubs/ptymodem.so stubs/ptymodem.c -ldl || exit 1
 stubs/hartdevice.sh /dev/ttyACM0 &
 standin=$!
-while [ ! -e /dev/ttyACM0 ]; do sleep 0.1; done
+while [ ! -e /dev/ttyACM0 ] && kill -0 $standin 2>/dev/null; do sleep 0.1; done
 export LD_PRELOAD="$PWD/stubs/ptymodem.so" MONO_IOMAP=all
 if [ -n "$DISPLAY" ]; then mono src/bin/Debug/net48/RotameterTools.exe; else xvfb-run -a mono src/bin/Debug/net48/RotameterTools.exe; fi
 kill $standin
