@@ -107,14 +107,29 @@ namespace RotameterTools
         }
 
         /// <summary>
+        /// The registers that travel in the 16-bit frames (commands 150/151).
+        /// </summary>
+        public static _VARIABLE[] IntRegisters(_VARIABLE[] vars)
+        {
+            return Array.FindAll(vars, v => v.Type == "uint16");
+        }
+
+        /// <summary>
+        /// The registers that travel in the 32-bit frames (commands 152/153).
+        /// </summary>
+        public static _VARIABLE[] FloatRegisters(_VARIABLE[] vars)
+        {
+            return Array.FindAll(vars, v => v.Type == "float" || v.Type == "uint32");
+        }
+
+        /// <summary>
         /// Reads the whole register table: uint16 registers with command 150, float and uint32
         /// registers with command 153.
         /// </summary>
         public bool Read_DeviceVariable()
         {
             _VARIABLE[] vars = main.deviceData.parameter_var;
-            return main.deviceData.Read_DeviceVariable(Array.FindAll(vars, v => v.Type == "uint16"),
-                Array.FindAll(vars, v => v.Type == "float" || v.Type == "uint32"));
+            return main.deviceData.Read_DeviceVariable(IntRegisters(vars), FloatRegisters(vars));
         }
 
         private void checkBox_ReadingDevice_CheckedChanged(object sender, EventArgs e)

@@ -46,11 +46,11 @@ namespace RotameterTools
         }
 
         /// <summary>
-        /// Shows one screen; the others get Visible false.
+        /// Shows one screen; the others in the content panel get Visible false.
         /// </summary>
         private void ShowScreen(Form screen)
         {
-            foreach (Form f in new Form[] { connect_form, device_form, setting_form })
+            foreach (Control f in panel_Content.Controls)
             {
                 f.Visible = f == screen;
             }

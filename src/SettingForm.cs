@@ -89,8 +89,7 @@ namespace RotameterTools
             }
             main.deviceData.writeWorkerActions.Enqueue(delegate
             {
-                main.deviceData.Write_DeviceVariable(Array.FindAll(vars, v => v.Type == "uint16"),
-                    Array.FindAll(vars, v => v.Type == "float" || v.Type == "uint32"));
+                main.deviceData.Write_DeviceVariable(DeviceForm.IntRegisters(vars), DeviceForm.FloatRegisters(vars));
             });
             main.deviceData.WriteData();
         }
