@@ -433,22 +433,25 @@ namespace RotameterTools
         }
 
         /// <summary>
-        /// Sends an empty request and ignores the reply; neither the store nor the status display
-        /// changes.
+        /// Sends an empty request and returns true when the device accepted it; neither the store
+        /// nor the status display changes.
         /// </summary>
-        public void Command_36_Set_PV_Upper_Range()
+        public bool Command_36_Set_PV_Upper_Range()
         {
             var buff = new byte[0];
             var indat = main.deviceData.HART_CMD_Transmitt(36, buff);
+            return indat.isDone & indat.Status1 == 0;
         }
 
         /// <summary>
-        /// Same pattern as Command_36 under command 37: empty payload, reply ignored.
+        /// Same pattern as Command_36 under command 37: empty payload, true when the device
+        /// accepted it.
         /// </summary>
-        public void Command_37_Set_PV_Lower_Range()
+        public bool Command_37_Set_PV_Lower_Range()
         {
             var buff = new byte[0];
             var indat = main.deviceData.HART_CMD_Transmitt(37, buff);
+            return indat.isDone & indat.Status1 == 0;
         }
 
         /// <summary>
@@ -863,7 +866,7 @@ namespace RotameterTools
         }
 
         /// <summary>
-        /// Reads device identity. The reply is accepted on isDone and a length of at least 11
+        /// Reads device identity. The reply is accepted on isDone and a length of at least 12
         /// bytes, without checking Status1. Device type comes from bytes 1-2, software version from
         /// byte 6, hardware revision from the top five bits of byte 7, and a 24-bit serial number
         /// from ID bytes 9-11.
@@ -873,7 +876,7 @@ namespace RotameterTools
             var buffer = new byte[0];
 
             var indat = main.deviceData.HART_CMD_Transmitt(0, buffer);
-            if (indat.isDone & indat.InData.Length >= 11)
+            if (indat.isDone && indat.InData.Length >= 12)
             {
                 // Bytes 0x26 and 0x0A give device type 0x260A; the same two bytes are also stored
                 // separately in HartSettings below.
@@ -1261,10 +1264,8 @@ namespace RotameterTools
                     tmp_data[0] = indat.InData[i + 4];
                     var val_float = BitConverter.ToSingle(tmp_data, 0);
                     var val_uint = BitConverter.ToUInt32(tmp_data, 0);
-                    // The entry gets the raw 32-bit pattern read as an unsigned integer and
-                    // converted to float, not the decoded single; bytes 3F 80 00 00 give
-                    // 1065353216, not 1.0.
-                    var dev_var = new _VARIABLE(tmp_index, "hex", (float)val_uint, false);
+                    // The entry gets the decoded single: bytes 3F 80 00 00 give 1.0.
+                    var dev_var = new _VARIABLE(tmp_index, "hex", val_float, false);
                     var_list.Add(dev_var);
                     i += 4;
                 }
@@ -1322,9 +1323,8 @@ namespace RotameterTools
                     tmp_data[0] = indat.InData[i + 4];
                     var val_float = BitConverter.ToSingle(tmp_data, 0);
                     var val_uint = BitConverter.ToUInt32(tmp_data, 0);
-                    // As in the write above, the stored value is the unsigned bit pattern
-                    // converted to float, not the decoded single.
-                    var dev_var = new _VARIABLE(tmp_index, "hex", (float)val_uint, false);
+                    // As in the write above, the stored value is the decoded single.
+                    var dev_var = new _VARIABLE(tmp_index, "hex", val_float, false);
                     var_list.Add(dev_var);
                     i += 4;
                 }

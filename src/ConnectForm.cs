@@ -202,8 +202,9 @@ namespace RotameterTools
                 else
                 {
                     // Seconds are converted to milliseconds and rounded, so "2.5" gives 2500;
-                    // values beyond the int range become int.MaxValue.
-                    double res = Math.Round(resendTime * 1000);
+                    // values beyond the int range become int.MaxValue. As on Load, a negative
+                    // entry counts as positive.
+                    double res = Math.Abs(Math.Round(resendTime * 1000));
                     if(res > int.MaxValue)
                     {
                         UpdateTimeOut = int.MaxValue;

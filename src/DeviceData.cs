@@ -1016,16 +1016,14 @@ namespace RotameterTools
 
             byte[] sendData = (byte[])e.Argument;
             
-            // The command wrapper's reply is discarded.
-            main.cmd_hart.Command_37_Set_PV_Lower_Range();
+            // The write completion reports success only when the device accepted the command.
+            bool accepted = main.cmd_hart.Command_37_Set_PV_Lower_Range();
 
             Thread.Sleep(500);
 
             worker.ReportProgress(2);
 
-            // Result is always true, so the write completion always takes its success path and
-            // re-reads nothing on its own.
-            e.Result = true;
+            e.Result = accepted;
         }
         /// <summary>
         /// Mirror of SetLowerRange_DoWork that sends Command 36.
@@ -1039,15 +1037,14 @@ namespace RotameterTools
 
             byte[] sendData = (byte[])e.Argument;
 
-            // As with the lower range, the reply is not examined and the outcome is always
-            // reported as success.
-            main.cmd_hart.Command_36_Set_PV_Upper_Range();
+            // As with the lower range, success means the device accepted the command.
+            bool accepted = main.cmd_hart.Command_36_Set_PV_Upper_Range();
 
             Thread.Sleep(500);
 
             worker.ReportProgress(2);
 
-            e.Result = true;
+            e.Result = accepted;
         }
 
         /// <summary>
@@ -1467,7 +1464,8 @@ namespace RotameterTools
                     }
                 }
                 // After the loop, whatever has been collected since the last full frame is sent.
-                backdata = main.cmd_hart.Command_151_WRITE_INT_REGISTER(values.ToArray(), true);
+                if (values.Count > 0)
+                    backdata = main.cmd_hart.Command_151_WRITE_INT_REGISTER(values.ToArray(), true);
             }
 
             //float 1-5
@@ -1511,7 +1509,8 @@ namespace RotameterTools
                 }
 
                 // The remainder after the last full 5-entry frame goes out here.
-                backdata = main.cmd_hart.Command_152_WRITE_FLOAT_REGISTER(values.ToArray(), true);
+                if (values.Count > 0)
+                    backdata = main.cmd_hart.Command_152_WRITE_FLOAT_REGISTER(values.ToArray(), true);
             }
         }
 
@@ -1856,11 +1855,11 @@ namespace RotameterTools
             // values.
             switch ((_HartUnits)index)
             {
-                case _HartUnits.l_s: value = flow_default * 3600; break;
-                case _HartUnits.l_min: value = flow_default * 60; break;
+                case _HartUnits.l_s: value = flow_default / 3600; break;
+                case _HartUnits.l_min: value = flow_default / 60; break;
                 case _HartUnits.l_h: value = flow_default; break;
-                case _HartUnits.m3_s: value = flow_default * 3.6f; break;
-                case _HartUnits.m3_min: value = flow_default * 0.06f; break;
+                case _HartUnits.m3_s: value = flow_default / 3600000; break;
+                case _HartUnits.m3_min: value = flow_default / 60000; break;
                 case _HartUnits.m3_h: value = flow_default / 1000; break;
                 case _HartUnits.l: value = flow_default * 1000; break;
                 case _HartUnits.m3: value = flow_default; break;

@@ -48,7 +48,7 @@ namespace RotameterTools
 
         /// <summary>
         /// Filled by ReceiveData on the serial event thread and read by ReadWait once isBusy drops.
-        /// It is cleared at the start of each request.
+        /// It is cleared at the start of each request, and each use holds its lock.
         /// </summary>
         List<byte> InputBuf = new List<byte>();
         static readonly bool isMono = Type.GetType("Mono.Runtime") != null;
@@ -150,7 +150,7 @@ namespace RotameterTools
             try
             {
                 // Timer handlers are attached here and detached in ClosePort, so each OpenPort
-                // should be matched by a ClosePort.
+                // should be matched by a ClosePort; a failed open calls it itself.
                 timer.Elapsed += new ElapsedEventHandler(TimerTimeoutEvent);
                 timer_Start_receive.Elapsed += new ElapsedEventHandler(TimerTimeoutStartReceiveEvent);
                 timer_Start_receive.Stop();
@@ -184,11 +184,13 @@ namespace RotameterTools
                 {
                     string x = ex.Message;
                     MessageBox.Show("Параметры выходят за границы разрешенных.\r\n" + x, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                    ClosePort();
                 }
             }
             catch (Exception)
             {
                 MessageBox.Show("Неизветный или занятый порт", "Предупреждение", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                ClosePort();
 
                 
             }
@@ -236,9 +238,12 @@ namespace RotameterTools
                 byte[] a = new byte[l];
 
                 serial.Read(a, 0, l);
-                for (int i = 0; i < a.Length; i++)
+                lock (InputBuf)
                 {
-                    InputBuf.Add(a[i]);
+                    for (int i = 0; i < a.Length; i++)
+                    {
+                        InputBuf.Add(a[i]);
+                    }
                 }
 
             }
@@ -294,7 +299,7 @@ namespace RotameterTools
             isBusy = true;
             isTimeout = false;
             List<byte> send_buffer = new List<byte>();
-            InputBuf.Clear();
+            lock (InputBuf) InputBuf.Clear();
             // The preamble of 0xFF bytes is not part of the checksum.
             for (int i = 0; i < HartSettings.PreambuleCnt; i++)
             {
@@ -369,7 +374,7 @@ namespace RotameterTools
 
             }
             OutString += " ]";
-            int rx_size = serial.BytesToRead;
+            int rx_size = isOpen ? serial.BytesToRead : 0;
             
             if (isOpen)
             {
@@ -412,7 +417,7 @@ namespace RotameterTools
                     if (isMono && serial.BytesToRead > 0) ReceiveData(serial, null);
                 }
 
-                result = Analize_data2(InputBuf.ToArray());
+                lock (InputBuf) result = Analize_data2(InputBuf.ToArray());
                 
             }
             
@@ -432,7 +437,7 @@ namespace RotameterTools
             result.DataSize = 0;
             result.InData = new byte[0];
             result.Status1 = 0;
-            result.Status2 = 0;
+            result.Status2 = 128;
             result.isDone = false;
             result.Check = false;
 

@@ -133,6 +133,9 @@ namespace RotameterTools.Tests
                 _VARIABLE[] back = cmd.Command_150_READ_INT_REGISTER(new byte[] { 0x07, 0xFF }, true);
                 Assert.Equal(new[] { 0x07, 0xFF }, Array.ConvertAll(back, v => (int)v.Index));
                 Assert.Equal(8f, back[1].Data);
+                // The float overloads return the decoded values.
+                Assert.Equal(2.5f, cmd.Command_152_WRITE_FLOAT_REGISTER(new byte[] { 0x20, 0x40, 0x20, 0x00, 0x00 }, true)[0].Data);
+                Assert.Equal(2.5f, cmd.Command_153_READ_FLOAT_REGISTER(new byte[] { 0x20 }, true)[0].Data);
             });
         }
 

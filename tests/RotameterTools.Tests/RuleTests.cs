@@ -42,6 +42,14 @@ namespace RotameterTools.Tests
         }
 
         [Fact]
+        public void A_request_on_a_port_that_is_not_open_returns_the_failed_reply()
+        {
+            _INPUT_DATA reply = new HART_class().ReadWait(0, new byte[0], false);
+            Assert.False(reply.isDone);
+            Assert.Equal(128, reply.Status2);
+        }
+
+        [Fact]
         public void Register_replies_fill_the_table_by_type_and_skip_unknown_registers()
         {
             DeviceData data = new DeviceData(null);
@@ -55,6 +63,19 @@ namespace RotameterTools.Tests
             // A 16-bit reply does not touch the 32-bit register.
             data.ParseDeviceVariableData(new _INPUT_DATA { CMD = 151, InData = new byte[] { 0x1D, 0x00, 0x01 } });
             Assert.Equal(0x30002123, value(0x1D));
+        }
+
+        [Fact]
+        public void A_stored_flow_in_l_h_is_divided_down_to_smaller_units()
+        {
+            DeviceData data = new DeviceData(null);
+            // default_unit 1 takes 3.6 as 3600 l/h.
+            data.ParseDeviceVariableData(new _INPUT_DATA { CMD = 150, InData = new byte[] { 0x01, 0x00, 0x01 } });
+            Assert.Equal(1, data.GetFlow(3.6f, (int)_HartUnits.l_s), 4);
+            Assert.Equal(60, data.GetFlow(3.6f, (int)_HartUnits.l_min), 3);
+            Assert.Equal(0.001, data.GetFlow(3.6f, (int)_HartUnits.m3_s), 6);
+            Assert.Equal(0.06, data.GetFlow(3.6f, (int)_HartUnits.m3_min), 5);
+            Assert.Equal(3.6, data.GetFlow(3.6f, (int)_HartUnits.m3_h), 4);
         }
 
         [Fact]
