@@ -102,7 +102,7 @@ namespace RotameterTools
         public void Command_53_Write_DEVICE_VAR_UNITS(byte var_indx)
         {
             var sendData = new byte[2];
-            sendData[0] = (byte)var_indx;
+            sendData[0] = var_indx;
             sendData[1] = main.deviceData.Get_DevVar_unitCode(var_indx);
 
             var indat = main.deviceData.HART_CMD_Transmitt(53, sendData);
@@ -127,7 +127,7 @@ namespace RotameterTools
         public void Command_54_ReadDeviceVarInfo(byte var_indx)
         {
             var sendData = new byte[1];
-            sendData[0] = (byte)var_indx;
+            sendData[0] = var_indx;
 
             var indat = main.deviceData.HART_CMD_Transmitt(54, sendData);
             if (indat.isDone & indat.Status1 == 0)
@@ -533,7 +533,7 @@ namespace RotameterTools
                     rDate[i] = indat.InData[i + 18];
                 // The date is rebuilt as year byte plus 1900, then month and day from the next
                 // bytes.
-                var newdate = new DateTime((int)(rDate[2] + 1900), (int)rDate[1], (int)rDate[0]);
+                var newdate = new DateTime(rDate[2] + 1900, rDate[1], rDate[0]);
                 // Tag, description and date all come from the reply, so the store holds what the
                 // device returned, decoded by DecodeString.
                 main.deviceData.generic_device_params.TAG = main.deviceData.hart.DecodeString(rTag);
@@ -571,8 +571,7 @@ namespace RotameterTools
                     databyte[2] = indat.InData[0];
                     databyte[1] = indat.InData[1];
                     databyte[0] = indat.InData[2];
-                    UInt32 valu = BitConverter.ToUInt32(databyte, 0);
-                    main.deviceData.generic_device_params.AssemblyNumber = valu;
+                    main.deviceData.generic_device_params.AssemblyNumber = BitConverter.ToUInt32(databyte, 0);
                 }
                 catch { }
                 main.Invoke(new EventHandler(delegate
@@ -750,7 +749,7 @@ namespace RotameterTools
                 // description are still stored.
                 try
                 {
-                    newdate = new DateTime((int)(rDate[2] + 1900), (int)rDate[1], (int)rDate[0]);
+                    newdate = new DateTime(rDate[2] + 1900, rDate[1], rDate[0]);
                 }
                 catch
                 {
@@ -827,11 +826,9 @@ namespace RotameterTools
             {
                 try
                 {
-                    System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("ISO-8859-1");
                     // The reply is decoded in full, so any trailing spaces it carries stay part of
                     // LONG_TAG.
-                    string data1 = enc1.GetString(indat.InData);
-                    main.deviceData.generic_device_params.LONG_TAG = data1;
+                    main.deviceData.generic_device_params.LONG_TAG = enc.GetString(indat.InData);
                 }
                 catch
                 { }
@@ -856,8 +853,7 @@ namespace RotameterTools
             if (indat.isDone & indat.Status1 == 0)
             {
                 System.Text.Encoding enc = System.Text.Encoding.GetEncoding("ISO-8859-1");
-                string data = enc.GetString(indat.InData);
-                main.deviceData.generic_device_params.LONG_TAG = data;
+                main.deviceData.generic_device_params.LONG_TAG = enc.GetString(indat.InData);
                 main.Invoke(new EventHandler(delegate
                 {
                     main.UpdateDeviceStatus(indat.Status2);
@@ -938,9 +934,7 @@ namespace RotameterTools
                 data[2] = indat.InData[2];
                 data[1] = indat.InData[3];
                 data[0] = indat.InData[4];
-                var str = indat.InData[1].ToString("X2") + " " + indat.InData[2].ToString("X2") + " " + indat.InData[3].ToString("X2") + " " + indat.InData[4].ToString("X2");
-                Single value = BitConverter.ToSingle(data, 0);
-                main.deviceData.generic_device_params.PV_value = value;
+                main.deviceData.generic_device_params.PV_value = BitConverter.ToSingle(data, 0);
                 main.Invoke(new EventHandler(delegate
                 {
                     main.UpdateDeviceStatus(indat.Status2);
@@ -1157,7 +1151,6 @@ namespace RotameterTools
                     var tmp_data = new byte[2];
                     tmp_data[1] = indat.InData[i + 1];
                     tmp_data[0] = indat.InData[i + 2];
-                    var val_int = BitConverter.ToInt16(tmp_data, 0);
                     var val_uint = BitConverter.ToUInt16(tmp_data, 0);
                     // Each entry carries the unsigned 16-bit reading with the "hex" tag.
                     var dev_var = new _VARIABLE(tmp_index, "hex", val_uint, false);
@@ -1193,7 +1186,6 @@ namespace RotameterTools
                     var tmp_data = new byte[2];
                     tmp_data[1] = indat.InData[i + 1];
                     tmp_data[0] = indat.InData[i + 2];
-                    var val_int = BitConverter.ToInt16(tmp_data, 0);
                     var val_uint = BitConverter.ToUInt16(tmp_data, 0);
                     var dev_var = new _VARIABLE(tmp_index, "hex", val_uint, false);
                     var_list.Add(dev_var);
@@ -1263,7 +1255,6 @@ namespace RotameterTools
                     tmp_data[1] = indat.InData[i + 3];
                     tmp_data[0] = indat.InData[i + 4];
                     var val_float = BitConverter.ToSingle(tmp_data, 0);
-                    var val_uint = BitConverter.ToUInt32(tmp_data, 0);
                     // The entry gets the decoded single: bytes 3F 80 00 00 give 1.0.
                     var dev_var = new _VARIABLE(tmp_index, "hex", val_float, false);
                     var_list.Add(dev_var);
@@ -1322,7 +1313,6 @@ namespace RotameterTools
                     tmp_data[1] = indat.InData[i + 3];
                     tmp_data[0] = indat.InData[i + 4];
                     var val_float = BitConverter.ToSingle(tmp_data, 0);
-                    var val_uint = BitConverter.ToUInt32(tmp_data, 0);
                     // As in the write above, the stored value is the decoded single.
                     var dev_var = new _VARIABLE(tmp_index, "hex", val_float, false);
                     var_list.Add(dev_var);
@@ -1357,7 +1347,7 @@ namespace RotameterTools
         /// raw reply, so the caller can inspect isDone, the status bytes and InData itself; the
         /// bool only selects this overload.
         /// </summary>
-        public _INPUT_DATA Command_162_Start_Internal_Programm(byte[] Cmd, bool ture)
+        public _INPUT_DATA Command_162_Start_Internal_Programm(byte[] Cmd, bool none)
         {
             var indat = main.deviceData.HART_CMD_Transmitt(162, Cmd);
             if (indat.isDone & indat.Status1 == 0)

@@ -217,10 +217,9 @@ namespace RotameterTools
                     }
                     else
                     {
-                        int a = (int)res;
                         // A period that rounds to 0 ms, such as "0.0001", is refused and the old
                         // value is shown again.
-                        if (a == 0)
+                        if (res == 0)
                             textBox_ResendTime.Text = (UpdateTimeOut / 1000).ToString();
                         else UpdateTimeOut = (int)res;
                     }

@@ -168,8 +168,8 @@ namespace RotameterTools
 
             generic_device_params.PV_value = 10;
             generic_device_params.SV_value = 0;
-            generic_device_params.SV_value = 0;
-            generic_device_params.SV_value = 0;
+            generic_device_params.TV_value = 0;
+            generic_device_params.QV_value = 0;
 
             generic_device_params.DevVar_units_Limit = new byte[] { 0, 0, 0, 0 };
 
@@ -843,27 +843,27 @@ namespace RotameterTools
         /// </summary>
         public _INPUT_DATA HART_CMD_Transmitt(byte cmd, byte[] outdat)
         {
-            _INPUT_DATA temp;
+            _INPUT_DATA reply;
             // Command 0 is the only command sent with the third argument false on the first
             // attempt.
             if (cmd == 0)
-                temp = hart.ReadWait(cmd, outdat, false);
+                reply = hart.ReadWait(cmd, outdat, false);
             else
-                temp = hart.ReadWait(cmd, outdat, true);
+                reply = hart.ReadWait(cmd, outdat, true);
 
             // Retries start only on the 0x80 bit; other non-zero status values are returned after
             // a single attempt.
-            if ((temp.Status1 & 0x80) == 0x80)
+            if ((reply.Status1 & 0x80) == 0x80)
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    temp = hart.ReadWait(cmd, outdat, false);
-                    if (temp.isDone & temp.Status1 == 0)
+                    reply = hart.ReadWait(cmd, outdat, false);
+                    if (reply.isDone & reply.Status1 == 0)
                         break;
                 }
             }
 
-            return temp;
+            return reply;
         }
 
         /// <summary>
@@ -877,25 +877,25 @@ namespace RotameterTools
             string[] outformat = new string[3];
 
             string t_color = "Green";
-            string temp_str = "";
-            string text1 = "Команда " + inputcmd.ToString();
+            string detail = "";
+            string summary = "Команда " + inputcmd.ToString();
             // Without a reply only the outgoing frame is shown, because no report string or status
             // exists yet.
             if (indat.isDone == false)
             {
-                temp_str = hart.OutString + '\r';
-                text1 += " нет ответа ";
+                detail = hart.OutString + '\r';
+                summary += " нет ответа ";
                 t_color = "Red";
             }
             else
             {
-                temp_str = hart.OutString + '\r';
-                temp_str += hart.ReportString + '\r';
-                temp_str += "CHK: " + indat.Check.ToString() + '\r';
+                detail = hart.OutString + '\r';
+                detail += hart.ReportString + '\r';
+                detail += "CHK: " + indat.Check.ToString() + '\r';
 
                 if (indat.Check == false)
                 {
-                    text1 += " не совпал CHK" + '\r';
+                    summary += " не совпал CHK" + '\r';
                     t_color = "Purple";
                 }
                 else
@@ -904,39 +904,39 @@ namespace RotameterTools
                     // byte carries error flags.
                     if ((indat.Status1 & 0x80) == 0x80)
                     {
-                        text1 += " ошибка устройства";
+                        summary += " ошибка устройства";
                         t_color = "Red";
                         if ((indat.Status1 & 0x8) == 0x8)
                         {
-                            text1 += " не совпал CHK";
+                            summary += " не совпал CHK";
                         }
-                        temp_str += "Status1: " + indat.Status1.ToString() + '\r';
+                        detail += "Status1: " + indat.Status1.ToString() + '\r';
                     }
                     else if ((indat.Status1 & 0x40) == 0x40)
                     {
                         // 0x40 is tested only when 0x80 is clear, so a byte carrying both bits is
                         // reported as a device error.
-                        temp_str += "Status1: " + indat.Status1.ToString() + '\r';
-                        text1 += " команда не поддерживается " + '\r';
+                        detail += "Status1: " + indat.Status1.ToString() + '\r';
+                        summary += " команда не поддерживается " + '\r';
                         t_color = "Purple";
                     }
                     else
                     {
-                        temp_str += "Status1: " + indat.Status1.ToString() + '\r';
+                        detail += "Status1: " + indat.Status1.ToString() + '\r';
                     }
-                    temp_str += "Status2: " + indat.Status2.ToString();
+                    detail += "Status2: " + indat.Status2.ToString();
                 }
             }
             // The colour doubles as the success flag: "...OK" is added only when no branch changed
             // it from Green.
             if (t_color == "Green")
             {
-                text1 += " ...OK";
+                summary += " ...OK";
             }
 
             outformat[0] = t_color;
-            outformat[1] = text1;
-            outformat[2] = temp_str;
+            outformat[1] = summary;
+            outformat[2] = detail;
 
             return outformat;
         }
@@ -1004,8 +1004,7 @@ namespace RotameterTools
             worker.ReportProgress(3);
         }
         /// <summary>
-        /// Sends Command 37 between two half-second pauses; RunWorkerAsync was called without an
-        /// argument, so e.Argument is null here.
+        /// Sends Command 37 between two half-second pauses.
         /// </summary>
         private void SetLowerRange_DoWork(Object sender, DoWorkEventArgs e)
         {
@@ -1014,8 +1013,6 @@ namespace RotameterTools
 
             Thread.Sleep(500);
 
-            byte[] sendData = (byte[])e.Argument;
-            
             // The write completion reports success only when the device accepted the command.
             bool accepted = main.cmd_hart.Command_37_Set_PV_Lower_Range();
 
@@ -1034,8 +1031,6 @@ namespace RotameterTools
             worker.ReportProgress(1);
 
             Thread.Sleep(500);
-
-            byte[] sendData = (byte[])e.Argument;
 
             // As with the lower range, success means the device accepted the command.
             bool accepted = main.cmd_hart.Command_36_Set_PV_Upper_Range();
@@ -1172,7 +1167,7 @@ namespace RotameterTools
             {
                 byte[] dat = new byte[1];
                 dat[0] = 0xFF;
-                _VARIABLE[] d = main.cmd_hart.Command_150_READ_INT_REGISTER(dat, true);
+                main.cmd_hart.Command_150_READ_INT_REGISTER(dat, true);
                 if (hart.isDone) cnt_IsDone++;
             }
 
@@ -1422,7 +1417,6 @@ namespace RotameterTools
         public void Write_DeviceVariable(_VARIABLE[] int_vars, _VARIABLE[] float_vars)
         {
             List<byte> values = new List<byte>();
-            _VARIABLE[] backdata;
             //uint16 1-8
             //uint16 9-15
             if (int_vars.Length != 0)
@@ -1458,14 +1452,14 @@ namespace RotameterTools
                     // Sends the frame after the 9th entry and starts collecting the next one.
                     if (j > 8)
                     {
-                        backdata = main.cmd_hart.Command_151_WRITE_INT_REGISTER(values.ToArray(), true);
+                        main.cmd_hart.Command_151_WRITE_INT_REGISTER(values.ToArray(), true);
                         j = 0;
                         values.Clear();
                     }
                 }
                 // After the loop, whatever has been collected since the last full frame is sent.
                 if (values.Count > 0)
-                    backdata = main.cmd_hart.Command_151_WRITE_INT_REGISTER(values.ToArray(), true);
+                    main.cmd_hart.Command_151_WRITE_INT_REGISTER(values.ToArray(), true);
             }
 
             //float 1-5
@@ -1502,7 +1496,7 @@ namespace RotameterTools
                     // Frames are sent after every 5th entry, matching the read batch size.
                     if (j > 4)
                     {
-                        backdata = main.cmd_hart.Command_152_WRITE_FLOAT_REGISTER(values.ToArray(), true);
+                        main.cmd_hart.Command_152_WRITE_FLOAT_REGISTER(values.ToArray(), true);
                         j = 0;
                         values.Clear();
                     }
@@ -1510,7 +1504,7 @@ namespace RotameterTools
 
                 // The remainder after the last full 5-entry frame goes out here.
                 if (values.Count > 0)
-                    backdata = main.cmd_hart.Command_152_WRITE_FLOAT_REGISTER(values.ToArray(), true);
+                    main.cmd_hart.Command_152_WRITE_FLOAT_REGISTER(values.ToArray(), true);
             }
         }
 
@@ -1594,7 +1588,7 @@ namespace RotameterTools
         /// Same lookup, returning the array position for code that indexes parameter_var directly;
         /// -1 when absent.
         /// </summary>
-        public int GetParameterVar_massIndex(_Rot_Var var)
+        public int GetParameterVar_arrayIndex(_Rot_Var var)
         {
             for (int i = 0; i < parameter_var.Length; i++)
             {
@@ -1750,7 +1744,7 @@ namespace RotameterTools
         {
             float value = 0;
             // Get_DevVar_index(0) returns PV's assigned variable number, not a slot number.
-            byte indx = (byte)Get_DevVar_index(0);
+            byte indx = Get_DevVar_index(0);
             switch (indx)
             {
                 case 0: value = generic_device_params.PV_Dempfing; break;
@@ -1760,7 +1754,7 @@ namespace RotameterTools
         }
         public void Set_FlowDempfing(float value)
         {
-            byte indx = (byte)Get_DevVar_index(0);
+            byte indx = Get_DevVar_index(0);
             switch (indx)
             {
                 case 0: generic_device_params.PV_Dempfing = value; break;

@@ -33,7 +33,7 @@ namespace RotameterTools
     }
 
     /// <summary>
-    /// One reply as Analize_data2 splits it; InData holds the bytes after the two status bytes.
+    /// One reply as Analize_data splits it; InData holds the bytes after the two status bytes.
     /// </summary>
     public struct _INPUT_DATA
     {

@@ -1,6 +1,6 @@
 /*
  * Drives a HART exchange over a serial port: ReadWait builds a master request frame, writes it
- * with optional RTS keying, then spins until one of two timers ends the reply, and Analize_data2
+ * with optional RTS keying, then spins until one of two timers ends the reply, and Analize_data
  * checks and splits the bytes gathered by ReceiveData. The serial event thread and the caller
  * share InputBuf and the volatile isBusy flag, so the port must be open before ReadWait is called.
  * DecodeString and CodingString convert between text and the device's packed six-bit string
@@ -13,7 +13,6 @@ using System.Reflection;
 using System.IO.Ports;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using System.Diagnostics.Eventing.Reader;
 
 namespace RotameterTools
 {
@@ -36,7 +35,7 @@ namespace RotameterTools
         protected volatile bool isBusy = false;
         protected bool isTimeout = false;
         /// <summary>
-        /// Set by Analize_data2 on every parse: true only when the checksum matched.
+        /// Set by Analize_data on every parse: true only when the checksum matched.
         /// </summary>
         public bool isDone = false;
         protected bool debug = false;
@@ -182,8 +181,7 @@ namespace RotameterTools
                 }
                 else
                 {
-                    string x = ex.Message;
-                    MessageBox.Show("Параметры выходят за границы разрешенных.\r\n" + x, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                    MessageBox.Show("Параметры выходят за границы разрешенных.\r\n" + ex.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                     ClosePort();
                 }
             }
@@ -296,7 +294,6 @@ namespace RotameterTools
             result.Check = false;
             
 
-            isBusy = true;
             isTimeout = false;
             List<byte> send_buffer = new List<byte>();
             lock (InputBuf) InputBuf.Clear();
@@ -374,8 +371,6 @@ namespace RotameterTools
 
             }
             OutString += " ]";
-            int rx_size = isOpen ? serial.BytesToRead : 0;
-            
             if (isOpen)
             {
                 if (RTSena)
@@ -417,7 +412,7 @@ namespace RotameterTools
                     if (isMono && serial.BytesToRead > 0) ReceiveData(serial, null);
                 }
 
-                lock (InputBuf) result = Analize_data2(InputBuf.ToArray());
+                lock (InputBuf) result = Analize_data(InputBuf.ToArray());
                 
             }
             
@@ -428,10 +423,8 @@ namespace RotameterTools
         /// Always returns a result. Check and isDone are true only when the checksum over the
         /// located frame is zero, and any index error is caught and reported as a failed parse.
         /// </summary>
-        private _INPUT_DATA Analize_data2(byte[] data)
+        private _INPUT_DATA Analize_data(byte[] data)
         {
-            List<byte> in_buff = new List<byte>();
-
             _INPUT_DATA result;
             result.CMD = 0;
             result.DataSize = 0;
@@ -441,23 +434,22 @@ namespace RotameterTools
             result.isDone = false;
             result.Check = false;
 
-            int PreambleCnt = 0;
+            int delimiter_index = 0;
             int i = 0;
-            List<byte> Name_context = new List<byte>();
-            List<byte> Context = new List<byte>();
+            List<byte> payload = new List<byte>();
 
 
             byte CHECK;
 
 
             // Finds the first byte whose low three bits are 6 and that follows two 0xFF bytes: the
-            // reply delimiter 0x06 or 0x86. Despite its name, PreambleCnt holds that delimiter's
-            // index, and it stays 0 if none is found.
+            // reply delimiter 0x06 or 0x86. delimiter_index holds its index, and stays 0 if none is
+            // found.
             for (i = 2; i < data.Length; i++)
             {
                 if (((data[i] & 0x07) == 0x06) & (data[i - 1] == 0xFF) & (data[i - 2] == 0xFF))
                 {
-                    PreambleCnt = i;
+                    delimiter_index = i;
                     break;
                 }
             }
@@ -466,24 +458,24 @@ namespace RotameterTools
             CHECK = 0x00;
             try
             {
-                byte shemnibus = (data[PreambleCnt]);
-                byte name_cnt = data[PreambleCnt + 3];
+                byte delimiter = data[delimiter_index];
+                byte byte_count = data[delimiter_index + 3];
                 // Short reply layout: delimiter, address, command, count, then count bytes, then
                 // the checksum. So check_index = start + 5 + count is one past the checksum.
                 // Example: 06 80 00 02 S1 S2 CK gives count 2 and check_index = start + 7.
-                int check_index = PreambleCnt + 5 + name_cnt;
+                int check_index = delimiter_index + 5 + byte_count;
                 // Bit 7 of the delimiter means a five-byte address, which moves the count to start
                 // + 7 and the end to start + 9 + count.
-                if ((shemnibus & 0x80) == 0x80)
+                if ((delimiter & 0x80) == 0x80)
                 {
-                    name_cnt = data[PreambleCnt + 7];
-                    check_index = PreambleCnt + 9 + name_cnt;
+                    byte_count = data[delimiter_index + 7];
+                    check_index = delimiter_index + 9 + byte_count;
                 }
 
                 if (check_index <= data.Length)
                 {
                     // The checksum byte is included, so a valid frame XORs to zero.
-                    for (i = PreambleCnt; i < check_index; i++)
+                    for (i = delimiter_index; i < check_index; i++)
                     {
                         CHECK ^= data[i];
                     }
@@ -510,7 +502,7 @@ namespace RotameterTools
                     }
                     read_buffer_string += "]\n";
                     read_buffer_string += "PreambleCnt = ";
-                    read_buffer_string += PreambleCnt.ToString();
+                    read_buffer_string += delimiter_index.ToString();
                     read_buffer_string += " \n";
                     read_buffer_string += "CheckSum = ";
                     read_buffer_string += CHECK.ToString("X2");
@@ -524,12 +516,8 @@ namespace RotameterTools
                     {
                         LogWrite_data("Done" + "\r\n" + "\r\n");
                     }
-                    for (i = PreambleCnt; i < data.Length - 1; i++)
-                    {
-                        in_buff.Add(data[i]);
-                    }
                     var form = _POLLING.Polling_addres;
-                    if ((data[PreambleCnt] & 0x80) == 0x80)
+                    if ((data[delimiter_index] & 0x80) == 0x80)
                     {
                         form = _POLLING.Unique_addres;
                     }
@@ -539,16 +527,16 @@ namespace RotameterTools
                         // The count includes the two status bytes, so DataSize counts them while
                         // InData starts after them. InData runs up to, but not including, the last
                         // received byte.
-                        for (i = PreambleCnt + 6; i < data.Length - 1; i++)
+                        for (i = delimiter_index + 6; i < data.Length - 1; i++)
                         {
-                            Context.Add(data[i]);
+                            payload.Add(data[i]);
                         }
 
-                        result.CMD = data[PreambleCnt + 2];
-                        result.DataSize = data[PreambleCnt + 3];
-                        result.Status1 = data[PreambleCnt + 4];
-                        result.Status2 = data[PreambleCnt + 5];
-                        result.InData = Context.ToArray();
+                        result.CMD = data[delimiter_index + 2];
+                        result.DataSize = data[delimiter_index + 3];
+                        result.Status1 = data[delimiter_index + 4];
+                        result.Status2 = data[delimiter_index + 5];
+                        result.InData = payload.ToArray();
                         result.isDone = true;
                         isDone = true;
                     }
@@ -556,15 +544,15 @@ namespace RotameterTools
                     {
                         // The long-frame fields sit four bytes further along, behind the five-byte
                         // address.
-                        for (i = PreambleCnt + 10; i < data.Length - 1; i++)
+                        for (i = delimiter_index + 10; i < data.Length - 1; i++)
                         {
-                            Context.Add(data[i]);
+                            payload.Add(data[i]);
                         }
-                        result.CMD = data[PreambleCnt + 6];
-                        result.DataSize = data[PreambleCnt + 7];
-                        result.Status1 = data[PreambleCnt + 8];
-                        result.Status2 = data[PreambleCnt + 9];
-                        result.InData = Context.ToArray();
+                        result.CMD = data[delimiter_index + 6];
+                        result.DataSize = data[delimiter_index + 7];
+                        result.Status1 = data[delimiter_index + 8];
+                        result.Status2 = data[delimiter_index + 9];
+                        result.InData = payload.ToArray();
                         result.isDone = true;
                         isDone = true;
                     }
@@ -657,10 +645,7 @@ namespace RotameterTools
                     array_c.Add((char)chr);
                 }
             }
-            string str = new string(array_c.ToArray());
-
-
-            return str;
+            return new string(array_c.ToArray());
         }
 
         /// <summary>
@@ -674,8 +659,6 @@ namespace RotameterTools
             // characters give 15/4 + 15%4 = 3 + 3 = 6, and 8 give 6 + 0 = 6.
             int size_arr = ((array_c.Length * 3) / 4) + ((array_c.Length * 3) % 4);
             byte[] array_b = new byte[size_arr];
-
-            int ch_cnt = array_c.Length;
 
             for (int i = 0, j = 0; j < array_c.Length; j += 4)
             {
