@@ -371,6 +371,10 @@ namespace RotameterTools
 
             }
             OutString += " ]";
+            // The value isn't used, but reading BytesToRead throws IOException when the port has
+            // gone away, which ends the request before anything is written.
+            int rx_size = isOpen ? serial.BytesToRead : 0;
+            
             if (isOpen)
             {
                 if (RTSena)
